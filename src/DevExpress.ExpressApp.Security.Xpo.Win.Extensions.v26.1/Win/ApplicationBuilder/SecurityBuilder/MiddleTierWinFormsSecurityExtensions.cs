@@ -41,10 +41,9 @@ public static class MiddleTierSecurityExtensions {
             var xafSecurityOptions = serviceProvider.GetRequiredService<IOptions<MiddleTierSecurityOptions>>().Value;
             var webApiSecuredClient = (WebApiSecuredDataServerClient)serviceProvider.GetRequiredService<WebApiSecuredDataServerClientBase>();
             var passwordAuthenticationOptions = serviceProvider.GetService<IOptions<MiddleTierPasswordAuthenticationOptions>>();
-            var middleTierClientSecurity = new WebApiMiddleTierClientSecurity(webApiSecuredClient, serviceProvider) {
+            ISecurityStrategyBase security = new WebApiMiddleTierClientSecurity(webApiSecuredClient, serviceProvider) {
                 IsSupportChangePassword = passwordAuthenticationOptions?.Value.IsSupportChangePassword ?? false
             };
-            var security = (ISecurityStrategyBase)middleTierClientSecurity;
             xafSecurityOptions?.Events.OnSecurityStrategyCreatedCore?.Invoke(security);
             xafSecurityOptions?.Events.OnSecurityStrategyCreated?.Invoke(security);
             if (xafSecurityOptions?.Events.OnCustomAuthenticate != null) {

@@ -47,7 +47,7 @@ public static class MiddleTierSecurityExtensions {
             xafSecurityOptions?.Events.OnSecurityStrategyCreatedCore?.Invoke(security);
             xafSecurityOptions?.Events.OnSecurityStrategyCreated?.Invoke(security);
             if (xafSecurityOptions?.Events.OnCustomAuthenticate != null) {
-                webApiSecuredClient.CustomAuthenticate += (_, e) => xafSecurityOptions?.Events.OnCustomAuthenticate.Invoke(_, security, e);
+                webApiSecuredClient.CustomAuthenticate += (sender, e) => xafSecurityOptions?.Events.OnCustomAuthenticate.Invoke(sender, security, e);
             }
             return security;
         });

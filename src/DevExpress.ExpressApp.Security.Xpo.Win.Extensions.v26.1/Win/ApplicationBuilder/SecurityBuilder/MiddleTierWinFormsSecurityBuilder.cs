@@ -7,14 +7,14 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DevExpress.ExpressApp.Win.ApplicationBuilder;
 
 class MiddleTierSecurityBuilder : IMiddleTierAuthenticationBuilder {
-    public List<string> AuthenticationType { get; set; } = [];
+    public List<string> AuthenticationTypes { get; set; } = [];
     public MiddleTierSecurityBuilder(IWinApplicationBuilder context) {
         Context = context;
     }
     public IWinApplicationBuilder Context { get; }
     public void UseAuthentication(string authenticationType, Action<IServiceCollection>? configureServices = null) {
-        if (!AuthenticationType.Contains(authenticationType)) {
-            AuthenticationType.Add(authenticationType);
+        if (!AuthenticationTypes.Contains(authenticationType)) {
+            AuthenticationTypes.Add(authenticationType);
             if (configureServices != null) {
                 configureServices(Context.Services);
             }

@@ -21,13 +21,13 @@ public static class MiddleTierSecurityExtensions {
 
         var builder = new MiddleTierSecurityBuilder(securityBuilder.Context);
         securityBuilder.Context.Services.AddMiddleTierClient(() => {
-            if (builder.AuthenticationType.Count == 0) {
+            if (builder.AuthenticationTypes.Count == 0) {
                 const string message = "The authentication type is not specified. " +
                                        "To specify it, use one of the following methods: " +
                                        "AddWindowsAuthentication or AddPasswordAuthentication.";
                 throw new InvalidOperationException(message);
             }
-            return builder.AuthenticationType;
+            return builder.AuthenticationTypes;
         });
         securityBuilder.Context.Services.Configure(configureOptions);
         securityBuilder.Context.Services.AddOptions<AutomaticLoginOptions>()
